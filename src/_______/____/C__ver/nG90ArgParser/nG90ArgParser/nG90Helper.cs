@@ -329,7 +329,7 @@ namespace nG90
         {
             if (!IsConnected)
                 return;
-            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.control_id, Version, (int)id), FormHelper.GetModbusSendData(gid));
+            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.jjid1, Version, (int)id), FormHelper.GetModbusSendData(gid));
         }
 
         public static void SetIP(string ip)
