@@ -52,21 +52,7 @@ namespace nG90.Stubs
                     _client = _listener.AcceptTcpClient();
                     try
                     {
-                        NetworkStream stream = _client.GetStream();
-                        while (true)
-                        {
-                            byte[] header = new byte[7];
-                            stream.ReadExactly(header, 0, header.Length);
-                            byte[] pdu = new byte[((header[4] << 8) | header[5]) - 1];
-                            stream.ReadExactly(pdu, 0, pdu.Length);
-                            byte[] answer = Answer(pdu);
-                            byte[] frame = new byte[7 + answer.Length];
-                            Array.Copy(header, frame, 7);
-                            frame[4] = (byte)((answer.Length + 1) >> 8);
-                            frame[5] = (byte)(answer.Length + 1);
-                            Array.Copy(answer, 0, frame, 7, answer.Length);
-                            stream.Write(frame, 0, frame.Length);
-                        }
+                        Serve(_client.GetStream());
                     }
                     catch (IOException)
                     {
@@ -81,6 +67,27 @@ namespace nG90.Stubs
             catch (InvalidOperationException)
             {
                 // 已停止
+            }
+        }
+
+        /// <summary>
+        /// 逐帧应答一个客户端，直到它断开
+        /// </summary>
+        private void Serve(NetworkStream stream)
+        {
+            while (true)
+            {
+                byte[] header = new byte[7];
+                stream.ReadExactly(header, 0, header.Length);
+                byte[] pdu = new byte[((header[4] << 8) | header[5]) - 1];
+                stream.ReadExactly(pdu, 0, pdu.Length);
+                byte[] answer = Answer(pdu);
+                byte[] frame = new byte[7 + answer.Length];
+                Array.Copy(header, frame, 7);
+                frame[4] = (byte)((answer.Length + 1) >> 8);
+                frame[5] = (byte)(answer.Length + 1);
+                Array.Copy(answer, 0, frame, 7, answer.Length);
+                stream.Write(frame, 0, frame.Length);
             }
         }
 
