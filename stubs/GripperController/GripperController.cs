@@ -1,5 +1,5 @@
 // Stand-in for the nG90 gripper controller, a device that no machine here has: a plain Modbus TCP
-// server on 127.0.0.1 that holds the controller's registers, reads them (0x04) and writes one (0x06).
+// server on 127.0.0.1 that holds the controller's registers, reads them (0x03) and writes one (0x06).
 using System;
 using System.IO;
 using System.Net;
@@ -93,7 +93,7 @@ namespace nG90.Stubs
 
         private byte[] Answer(byte[] pdu)
         {
-            if (pdu.Length < 5 || (pdu[0] != 0x04 && pdu[0] != 0x06))
+            if (pdu.Length < 5 || (pdu[0] != 0x03 && pdu[0] != 0x06))
                 return new byte[] { (byte)(pdu[0] | 0x80), 0x01 };
             int address = (pdu[1] << 8) | pdu[2];
             int value = (pdu[3] << 8) | pdu[4];
@@ -104,9 +104,9 @@ namespace nG90.Stubs
                 return pdu;
             }
             if (address + value > _registers.Length)
-                return new byte[] { 0x84, 0x02 };
+                return new byte[] { 0x83, 0x02 };
             byte[] answer = new byte[2 + 2 * value];
-            answer[0] = 0x04;
+            answer[0] = 0x03;
             answer[1] = (byte)(2 * value);
             for (int i = 0; i < value; i++)
             {

@@ -8,12 +8,12 @@ namespace nG90
         /// <summary>
         /// 读保持寄存器
         /// </summary>
-        ReadH = 0x04,
+        ReadH = 0x03,
 
         /// <summary>
         /// 读输入寄存器
         /// </summary>
-        ReadM = 0x05,
+        ReadM = 0x04,
 
         /// <summary>
         /// 写单个寄存器 0x06

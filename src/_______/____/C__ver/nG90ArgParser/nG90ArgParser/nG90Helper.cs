@@ -337,17 +337,17 @@ namespace nG90
             if (!IsConnected)
                 return;
             System.Net.IPAddress ipAddress;
-            if (!System.Net.IPAddress.TryParse(ip, out ipAddress))
+            if (!System.Net.IPAddress.TryParse(ip, out ipAddress) || ipAddress.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
             {
                 return ;
             }
 
-            string[] ipSplit = ip.Split('.');
+            byte[] ipSplit = ipAddress.GetAddressBytes();
 
-            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip1, Version, 1), FormHelper.GetModbusSendData(int.Parse(ipSplit[0])));
-            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip2, Version, 1), FormHelper.GetModbusSendData(int.Parse(ipSplit[1])));
-            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip3, Version, 1), FormHelper.GetModbusSendData(int.Parse(ipSplit[2])));
-            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip4, Version, 1), FormHelper.GetModbusSendData(int.Parse(ipSplit[3])));
+            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip1, Version, 1), FormHelper.GetModbusSendData(ipSplit[0]));
+            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip2, Version, 1), FormHelper.GetModbusSendData(ipSplit[1]));
+            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip3, Version, 1), FormHelper.GetModbusSendData(ipSplit[2]));
+            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip4, Version, 1), FormHelper.GetModbusSendData(ipSplit[3]));
         }
 
         public static void SetHighTempAlarm(int isAlarm)
