@@ -104,9 +104,9 @@ namespace nG90.Stubs
                 return pdu;
             }
             if (address + value > _registers.Length)
-                return new byte[] { 0x83, 0x02 };
+                return new byte[] { (byte)(pdu[0] | 0x80), 0x02 };
             byte[] answer = new byte[2 + 2 * value];
-            answer[0] = 0x03;
+            answer[0] = pdu[0];
             answer[1] = (byte)(2 * value);
             for (int i = 0; i < value; i++)
             {
