@@ -342,12 +342,12 @@ namespace nG90
                 return ;
             }
 
-            byte[] ipSplit = ipAddress.GetAddressBytes();
+            byte[] ipBytes = ipAddress.GetAddressBytes();
 
-            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip1, Version, 1), FormHelper.GetModbusSendData(ipSplit[0]));
-            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip2, Version, 1), FormHelper.GetModbusSendData(ipSplit[1]));
-            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip3, Version, 1), FormHelper.GetModbusSendData(ipSplit[2]));
-            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip4, Version, 1), FormHelper.GetModbusSendData(ipSplit[3]));
+            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip1, Version, 1), FormHelper.GetModbusSendData(ipBytes[0]));
+            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip2, Version, 1), FormHelper.GetModbusSendData(ipBytes[1]));
+            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip3, Version, 1), FormHelper.GetModbusSendData(ipBytes[2]));
+            ModbusController.WriteSingleRegisters(1, (short)FormHelper.GetAddress(CommonOption.ColumnNum.ip4, Version, 1), FormHelper.GetModbusSendData(ipBytes[3]));
         }
 
         public static void SetHighTempAlarm(int isAlarm)
