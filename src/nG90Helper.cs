@@ -130,8 +130,7 @@ namespace nG90
             if (dataRead.Length != 0)
             {
                 int curSpeed = FormHelper.GetModbusRegisterValueInt32(dataRead);
-                curSpeed = curSpeed > 1023 ? curSpeed - 1024 : curSpeed;
-                return curSpeed;
+                return curSpeed > 1023 ? curSpeed - 1024 : curSpeed;
             }
 
             return -1;
