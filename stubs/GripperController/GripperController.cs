@@ -82,11 +82,11 @@ namespace nG90.Stubs
                 byte[] pdu = new byte[((header[4] << 8) | header[5]) - 1];
                 stream.ReadExactly(pdu, 0, pdu.Length);
                 byte[] answer = Answer(pdu);
-                byte[] frame = new byte[7 + answer.Length];
-                Array.Copy(header, frame, 7);
+                byte[] frame = new byte[header.Length + answer.Length];
+                Array.Copy(header, frame, header.Length);
                 frame[4] = (byte)((answer.Length + 1) >> 8);
                 frame[5] = (byte)(answer.Length + 1);
-                Array.Copy(answer, 0, frame, 7, answer.Length);
+                Array.Copy(answer, 0, frame, header.Length, answer.Length);
                 stream.Write(frame, 0, frame.Length);
             }
         }
