@@ -14,7 +14,7 @@ namespace nG90.Tests
         /// <summary>
         /// 第二个夹爪的寄存器在第一个之后的偏移
         /// </summary>
-        private const int Second = 32;
+        private const int GripperOffset = 32;
 
         private readonly GripperController _controller = new GripperController(5000);
         private readonly bool _connected;
@@ -219,7 +219,7 @@ namespace nG90.Tests
         [Fact]
         public void SecondGripperHasRegistersOfItsOwn()
         {
-            Preset(16 + Second, 2, 3000);
+            Preset(16 + GripperOffset, 2, 3000);
             Assert.Equal(2, nG90Helper.GetGripperID(GripperID.Second));
             Assert.Equal(3000, nG90Helper.GetCurrentPosition(GripperID.Second));
 
@@ -230,10 +230,10 @@ namespace nG90.Tests
             nG90Helper.SetSpeed2(40, GripperID.Second);
             nG90Helper.SetForce1(50, GripperID.Second);
             nG90Helper.SetForce2(60, GripperID.Second);
-            AssertRegisters(16 + Second, 8);
-            AssertRegisters(29 + Second, 10, 20, 30, 40, 50, 60);
+            AssertRegisters(16 + GripperOffset, 8);
+            AssertRegisters(29 + GripperOffset, 10, 20, 30, 40, 50, 60);
             nG90Helper.Move(70, GripperID.Second, 80, 90);
-            AssertRegisters(29 + Second, 70, 20, 80, 40, 90, 60);
+            AssertRegisters(29 + GripperOffset, 70, 20, 80, 40, 90, 60);
             AssertRegisters(16, 0);
             AssertRegisters(29, 0, 0, 0, 0, 0, 0);
         }
